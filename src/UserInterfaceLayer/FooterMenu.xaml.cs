@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+using ApplicationLayer.Resources.Factories;
+
+namespace UserInterfaceLayer
+{
+	public partial class FooterMenu : ContentView
+	{
+		public FooterMenu()
+		{
+			InitializeComponent();
+		}
+	}
+}

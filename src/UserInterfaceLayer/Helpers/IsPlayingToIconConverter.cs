@@ -1,0 +1,22 @@
+using System;
+using Xamarin.Forms;
+
+namespace UserInterfaceLayer.Helpers
+{
+    public class IsPlayingToIconConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            String img;
+
+            img = (bool)value ? "pause.png" : "laut.png";
+
+            return  ImageSource.FromResource(img);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

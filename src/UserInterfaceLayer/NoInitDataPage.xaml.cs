@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace UserInterfaceLayer
+{
+    public partial class NoInitDataPage : ContentPage
+    {
+        public NoInitDataPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+using ApplicationLayer.Helper;
+using System.Threading;
+
+namespace UserInterfaceLayer
+{
+	class UnixTimeToLocalTime : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture){
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+
+			long unixTime = 0;
+			try{
+				unixTime = (long)value;	
+			}catch (Exception){
+				unixTime = 0;
+			}
+
+			DateTime serverTime = Time.getDateFromUnix(unixTime);
+			string serverTimeString = serverTime.ToString("H:mm");
+
+			return serverTimeString;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using Android.Media;
+
+using Xamarin.Forms;
+
+namespace UserInterfaceLayer
+{
+    public class XSlider : Slider
+    {
+
+        public XSlider()
+        {
+
+        }
+    }
+}
