@@ -52,7 +52,7 @@ namespace ServiceAccessLayer
         }
         public static string GetRequestUrl(string queryString)
         {
-            return queryString + $"?listenerid={DataAccess.GetSetting(Enums.SettingType.UserID)}&device={DependencyService.Get<IDeviceInfo>().GetOs()}&version={DependencyService.Get<IDeviceInfo>().GetVersion()}";
+            return queryString + $"?listenerid={DataAccess.GetSetting(ApplicationLayer.Enums.SettingType.UserID)}&device={DependencyService.Get<IDeviceInfo>().GetOs()}&version={DependencyService.Get<IDeviceInfo>().GetVersion()}";
         }
         public static async Task<InitData> getInitData(string station)
         {

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using ApplicationLayer.Resources.Factories;
 
 namespace UserInterfaceLayer
 {

@@ -1,6 +1,4 @@
 using ApplicationLayer.Helper;
-using ApplicationLayer.Resources.Factories;
-using UserInterfaceLayer.Resources.Factories;
 using Xamarin.Forms;
 
 namespace UserInterfaceLayer

@@ -340,13 +340,13 @@ namespace UserInterfaceLayer
             {
                 Stream currentSream = streamPlayerViewModel.GetCurrentStream();
                 
-                ((((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).SetCurrentItem(currentSream,true));
-                ((((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).ScrollToCurrentItem());
+                (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).SetCurrentItem(currentSream,true);
+                (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).ScrollToCurrentItem();
                 
                 if (Device.RuntimePlatform == Device.iOS)
                 {
                     await Task.Delay(1000);
-                    ((((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).ScrollToCurrentItem());
+                    (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).ScrollToCurrentItem();
                 }
             }
             catch
@@ -358,7 +358,7 @@ namespace UserInterfaceLayer
         {
             try
             {
-                ((((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).Scroll(true));
+                (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).Scroll(true);
             }
             catch
             {
@@ -369,7 +369,7 @@ namespace UserInterfaceLayer
         {
             try
             {
-                        ((((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).Scroll(false));
+                        (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).Scroll(false);
             }
             catch
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using DataLayer;
+using MenuItem = DataLayer.MenuItem;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DataLayer;
+using MenuItem = DataLayer.MenuItem;
 namespace UserInterfaceLayer
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,4 +1,3 @@
-using Android.Media;
 
 using Xamarin.Forms;
 

@@ -1,8 +1,3 @@
-using Android.App;
-using Android.Content;
-using Android.OS;
-using Android.Runtime;
-using Android.Widget;
 using Xamarin.Forms;
 
 namespace UserInterfaceLayer

@@ -1,6 +1,4 @@
 using ApplicationLayer.Enums;
-using ApplicationLayer.ViewModels;
-using ApplicationLayer.Views;
 using DataAccessLayer;
 
 

@@ -1,7 +1,5 @@
 using System;
 using ApplicationLayer.Enums;
-using ApplicationLayer.ViewModels;
-using ApplicationLayer.Views;
 using DataAccessLayer;
 
 

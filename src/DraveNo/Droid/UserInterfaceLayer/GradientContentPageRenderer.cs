@@ -5,6 +5,8 @@ using UserInterfaceLayer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(GradientContentPage), typeof(DraveNo.Droid.UserInterfaceLayer.GradientContentPageRenderer))]
+
 namespace DraveNo.Droid.UserInterfaceLayer
 {
     public class GradientContentPageRenderer : PageRenderer

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace ApplicationLayer
+{
+	public interface ISQLite
+	{
+		SQLiteConnection GetConnection();
+	}
+}

@@ -1,0 +1,6 @@
+namespace DraveNo.Droid
+{
+	public class MainApplication : Android.App.Application
+	{
+	}
+}
