@@ -50,7 +50,7 @@ namespace Plugin.MediaManager
 			Interlocked.Exchange(ref playing, run)?.Cancel();
 			Host.Log("media " + kind + " play: " + file.Url);
 			SetStatus(MediaPlayerStatus.Buffering);
-			Task.Run(() => Read(file, run.Token));
+			Task.Run(() => Read(file, run));
 			return Task.CompletedTask;
 		}
 
@@ -66,8 +66,9 @@ namespace Plugin.MediaManager
 			return Task.CompletedTask;
 		}
 
-		async Task Read(MediaFile file, CancellationToken token)
+		async Task Read(MediaFile file, CancellationTokenSource run)
 		{
+			var token = run.Token;
 			try
 			{
 				var uri = new Uri(file.Url);
@@ -85,13 +86,12 @@ namespace Plugin.MediaManager
 					if (ahead > TimeSpan.Zero) await Task.Delay(ahead, token);
 				}
 				if (total == 0) throw new IOException("empty source");
-				if (Interlocked.CompareExchange(ref playing, null, null)?.Token != token) return;
-				playing = null;
+				if (Interlocked.CompareExchange(ref playing, null, run) != run) return;
 				Host.Log("media " + kind + " finished: " + file.Url);
 				SetStatus(MediaPlayerStatus.Stopped);
 				MediaFinished?.Invoke(this, new MediaFinishedEventArgs(file));
 			}
-			catch (Exception e) when (!token.IsCancellationRequested)
+			catch (Exception e) when (Interlocked.CompareExchange(ref playing, null, run) == run)
 			{
 				Host.Log("media " + kind + " failed: " + file.Url + " (" + e.Message + ")");
 				SetStatus(MediaPlayerStatus.Failed);
