@@ -405,8 +405,10 @@ namespace BusinessLayer
                 var ct = connectionTypes as ConnectionType[] ?? connectionTypes.ToArray();
 
                 bool popped = false;
-                EventHandler handler = async (sender, e) =>
+                EventHandler handler = null;
+                handler = async (sender, e) =>
                 {
+                    _mobilePopUp.Popped -= handler;
                     await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync();
                     popped = true;
                 };

@@ -217,6 +217,7 @@ namespace Device
 				case Slider slider: entry.Text = "slider: " + slider.Value.ToString("0.00"); entry.Set = v => slider.Value = double.Parse(v, System.Globalization.CultureInfo.InvariantCulture); break;
 				case DatePicker date: entry.Text = "date: " + date.Date.ToString("yyyy-MM-dd"); entry.Set = v => date.Date = DateTime.Parse(v); break;
 				case TimePicker time: entry.Text = "time: " + time.Time.ToString(@"hh\:mm"); entry.Set = v => time.Time = TimeSpan.Parse(v); break;
+				case Plugin.MediaManager.Forms.VideoView: entry.Text = "video view"; break;
 				case WebView web: entry.Text = "web: " + (web.Source as UrlWebViewSource)?.Url; break;
 			}
 			if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var taps && taps.Count > 0)
