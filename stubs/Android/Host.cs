@@ -33,6 +33,7 @@ namespace Android
 		static readonly List<Activity> activities = new List<Activity>();
 		internal static readonly List<Tuple<BroadcastReceiver, IntentFilter>> receivers = new List<Tuple<BroadcastReceiver, IntentFilter>>();
 		static readonly HashSet<WebView> webViews = new HashSet<WebView>();
+		static readonly HashSet<ScrollView> scrollViews = new HashSet<ScrollView>();
 		static Thread mainThread;
 
 		public static void Log(string line)
@@ -151,6 +152,12 @@ namespace Android
 		static void Enable(Element element)
 		{
 			if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+			if (element is ScrollView scroll && scrollViews.Add(scroll))
+				((IScrollViewController)scroll).ScrollToRequested += (s, e) =>
+				{
+					((IScrollViewController)scroll).SetScrolledPosition(e.ScrollX, e.ScrollY);
+					((IScrollViewController)scroll).SendScrollFinished();
+				};
 			if (element is WebView web && webViews.Add(web))
 			{
 				web.PropertyChanged += (s, e) => { if (e.PropertyName == WebView.SourceProperty.PropertyName) Navigate(web); };

@@ -172,7 +172,8 @@ namespace Device
 			{
 				if (!visual.IsVisible) return;
 				x += visual.X + visual.TranslationX;
-				if (x >= Xamarin.Forms.Device.Info.ScaledScreenSize.Width) return;
+				if (x >= Xamarin.Forms.Device.Info.ScaledScreenSize.Width || visual.Width > 0 && x + visual.Width <= 0) return;
+				x -= (visual as ScrollView)?.ScrollX ?? 0;
 			}
 			var entry = Describe(element);
 			if (entry.Text != null || entry.Tap != null)
@@ -191,7 +192,7 @@ namespace Device
 					var cell = items[i];
 					var rowEntries = new List<Entry>();
 					if (cell is ViewCell viewCell) Walk(viewCell.View, x, rowEntries);
-					entries.Add(new Entry { Text = "row: " + string.Join(" | ", rowEntries.Where(e => !e.Text.StartsWith("tap area")).Select(e => e.Text)), Tap = () => list.NotifyRowTapped(row, cell) });
+					entries.Add(new Entry { Text = "row: " + string.Join(" | ", rowEntries.Where(e => e.Text.StartsWith("text: ")).Select(e => e.Text.Substring(6))), Tap = () => list.NotifyRowTapped(row, cell) });
 					entries.AddRange(rowEntries);
 				}
 				return;
@@ -214,7 +215,7 @@ namespace Device
 				case Button button: entry.Text = "button: " + button.Text; entry.Tap = ((IButtonController)button).SendClicked; break;
 				case Image image: entry.Text = image.Source == null ? null : "image: " + Source(image.Source); break;
 				case Switch toggle: entry.Text = "switch: " + (toggle.IsToggled ? "on" : "off"); entry.Tap = () => toggle.IsToggled = !toggle.IsToggled; break;
-				case Slider slider: entry.Text = "slider: " + slider.Value.ToString("0.00"); entry.Set = v => slider.Value = double.Parse(v, System.Globalization.CultureInfo.InvariantCulture); break;
+				case Slider slider: entry.Text = "slider: " + slider.Value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture); entry.Set = v => slider.Value = double.Parse(v, System.Globalization.CultureInfo.InvariantCulture); break;
 				case DatePicker date: entry.Text = "date: " + date.Date.ToString("yyyy-MM-dd"); entry.Set = v => date.Date = DateTime.Parse(v); break;
 				case TimePicker time: entry.Text = "time: " + time.Time.ToString(@"hh\:mm"); entry.Set = v => time.Time = TimeSpan.Parse(v); break;
 				case Plugin.MediaManager.Forms.VideoView: entry.Text = "video view"; break;
