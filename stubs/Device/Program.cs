@@ -36,7 +36,8 @@ namespace Device
 		}
 
 		static List<Entry> lastScreen = new List<Entry>();
-		static int logCursor;
+		static int logCursor, requestCursor;
+		static readonly List<string> requests = new List<string>();
 
 		static int Main(string[] args)
 		{
@@ -62,7 +63,11 @@ namespace Device
 			Host.Logged += line => Console.WriteLine("log: " + line);
 			AppDomain.CurrentDomain.UnhandledException += (s, e) => Console.WriteLine("EXCEPTION " + e.ExceptionObject);
 
-			var port = StationService.StationServer.Start(stationData, request => Console.WriteLine("station: " + request));
+			var port = StationService.StationServer.Start(stationData, request =>
+			{
+				lock (Host.LogLines) requests.Add("station: " + request);
+				Console.WriteLine("station: " + request);
+			});
 			var proxy = new PhoneProxy { Station = new Uri("http://127.0.0.1:" + port) };
 			HttpClient.DefaultProxy = proxy;
 			WebRequest.DefaultWebProxy = proxy;
@@ -140,10 +145,10 @@ namespace Device
 			while (DateTime.Now < deadline)
 			{
 				List<string> log;
-				lock (Host.LogLines) log = Host.LogLines.Skip(logCursor).ToList();
+				lock (Host.LogLines) log = Host.LogLines.Skip(logCursor).Concat(requests.Skip(requestCursor)).ToList();
 				if (log.Any(l => l.Contains(text)) || Host.Invoke(Snapshot).Any(e => e.Text.Contains(text)))
 				{
-					lock (Host.LogLines) logCursor = Host.LogLines.Count;
+					lock (Host.LogLines) (logCursor, requestCursor) = (Host.LogLines.Count, requests.Count);
 					Console.WriteLine("until: " + text);
 					return;
 				}

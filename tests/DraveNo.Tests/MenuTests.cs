@@ -8,7 +8,7 @@ namespace DraveNo.Tests
 		[Fact]
 		public void FooterWebItemShowsItsUrlWithTheLocation_PullReloads_PlayerButtonReturns()
 		{
-			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; tap news.png; until web view loads; screen; swipe down; until web view loads; wait 1; tap radio.png; wait 1; screen", "--location", "51.48,11.97");
+			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; wait 1; tap news.png; until web view loads; screen; swipe down; until web view loads; wait 1; tap radio.png; wait 1; screen", "--location", "51.48,11.97");
 			var web = output.Split("--- screen")[1];
 			Assert.Contains("web: https://news.example/hrrtl?Latitude=51.48&Longitude=11.97", web);
 			Assert.Contains("image: http://app.stationservice.example/files/header_news.png", web);
@@ -33,7 +33,7 @@ namespace DraveNo.Tests
 		[Fact]
 		public void BackClosesTheMenuThenWebContentThenLeavesTheApp()
 		{
-			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; tap traffic.png; until web view loads; wait 1; tap menu.png; wait 1; back; wait 1; screen; back; wait 1; screen; back; wait 1");
+			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; wait 1; tap traffic.png; until web view loads; wait 1; tap menu.png; wait 1; back; wait 1; screen; back; wait 1; screen; back; wait 1");
 			var screens = output.Split("--- screen");
 			Assert.Contains("web: https://traffic.example/map?region=halle", screens[1]);
 			Assert.DoesNotContain("text: Wetter", screens[1]);

@@ -23,6 +23,7 @@ namespace DraveNo.Tests
 			device.StandardInput.Write(commands.Replace("; ", "\n") + "\nquit\n");
 			device.StandardInput.Close();
 			if (!device.WaitForExit(180000)) device.Kill(true);
+			Xunit.Assert.DoesNotContain("until timed out", output.Result);
 			return output.Result;
 		}
 
