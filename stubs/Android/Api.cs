@@ -13,7 +13,6 @@ namespace Android.App
 	{
 		public string Label { get; set; }
 		public string Theme { get; set; }
-		public string Icon { get; set; }
 		public bool MainLauncher { get; set; }
 		public bool NoHistory { get; set; }
 		public ConfigChanges ConfigurationChanges { get; set; }
@@ -165,7 +164,7 @@ namespace Android.Graphics.Drawables
 
 	public class GradientDrawable : Drawable
 	{
-		public enum Orientation { TopBottom, BottomTop, LeftRight, RightLeft }
+		public enum Orientation { TopBottom }
 		readonly Orientation orientation;
 		readonly int[] colors;
 

@@ -124,8 +124,6 @@ namespace Xamarin.Forms.Platform.Android
 
 	public class PageRenderer : IRegisterable
 	{
-		public Page Element { get; internal set; }
-
 		public global::Android.Graphics.Drawables.Drawable Background
 		{
 			set => Host.Background = value?.ToString();

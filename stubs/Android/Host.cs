@@ -195,7 +195,6 @@ namespace Android
 			if (rendererType != null && typeof(PageRenderer).IsAssignableFrom(rendererType))
 			{
 				var renderer = (PageRenderer)Activator.CreateInstance(rendererType);
-				renderer.Element = page;
 				renderer.Attach();
 			}
 			page.SendAppearing();

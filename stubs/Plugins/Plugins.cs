@@ -25,7 +25,7 @@ namespace Plugin.Connectivity
 
 namespace Plugin.Connectivity.Abstractions
 {
-	public enum ConnectionType { Cellular, WiFi, Desktop, Wimax, Other, Bluetooth }
+	public enum ConnectionType { Cellular, WiFi, Desktop, Wimax }
 }
 
 namespace Plugin.Geolocator

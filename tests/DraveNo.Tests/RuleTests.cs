@@ -78,7 +78,7 @@ namespace DraveNo.Tests
 			Thread.Sleep(400);
 			Assert.Null(chosen);
 			((TimePicker)picker.Children[1]).Time = new TimeSpan(8, 30, 0);
-			Thread.Sleep(400);
+			SpinWait.SpinUntil(() => chosen != null, 5000);
 			Assert.Equal(new DateTime(2026, 12, 18, 8, 30, 0), chosen.NewDate);
 		}
 	}
