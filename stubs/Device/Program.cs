@@ -144,11 +144,19 @@ namespace Device
 			var deadline = DateTime.Now.AddSeconds(30);
 			while (DateTime.Now < deadline)
 			{
-				List<string> log;
-				lock (Host.LogLines) log = Host.LogLines.Skip(logCursor).Concat(requests.Skip(requestCursor)).ToList();
-				if (log.Any(l => l.Contains(text)) || Host.Invoke(Snapshot).Any(e => e.Text.Contains(text)))
+				int inLog, inRequests;
+				lock (Host.LogLines)
 				{
-					lock (Host.LogLines) (logCursor, requestCursor) = (Host.LogLines.Count, requests.Count);
+					inLog = Host.LogLines.FindIndex(logCursor, l => l.Contains(text));
+					inRequests = requests.FindIndex(requestCursor, l => l.Contains(text));
+				}
+				var onScreen = inLog < 0 && inRequests < 0 && Host.Invoke(Snapshot).Any(e => e.Text.Contains(text));
+				if (inLog >= 0 || inRequests >= 0 || onScreen)
+				{
+					// The line that shows TEXT is taken, so the next until looks at the lines after it.
+					lock (Host.LogLines)
+						(logCursor, requestCursor) = inLog >= 0 ? (inLog + 1, requestCursor)
+							: inRequests >= 0 ? (logCursor, inRequests + 1) : (Host.LogLines.Count, requests.Count);
 					Console.WriteLine("until: " + text);
 					return;
 				}

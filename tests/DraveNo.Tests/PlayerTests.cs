@@ -18,7 +18,7 @@ namespace DraveNo.Tests
 		public void PlayPlaysTheMp3StreamAndPauseStopsIt_PlayingIsResumedAtTheNextStart()
 		{
 			var data = Phone.NewData();
-			var output = Phone.Run(data, "until screen: MainPage; tap play.png; until media audio play; wait 1; screen; tap pause.png; wait 1; screen; tap play.png; until pause.png");
+			var output = Phone.Run(data, "until screen: MainPage; tap play.png; until media audio play; until pause.png; screen; tap pause.png; until play.png; screen; tap play.png; until pause.png");
 			Assert.Contains("media audio play: http://app.stationservice.example/stream/rtl.mp3", output);
 			var screens = output.Split("--- screen");
 			Assert.Contains("image: pause.png", screens[1]);
@@ -53,7 +53,7 @@ namespace DraveNo.Tests
 		[Fact]
 		public void NowPlayingComesFromSongInfoOrIcyMetadataAndIsClearedOnStop()
 		{
-			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; tap play.png; until station: GET /songinfo/rtl; wait 1; screen; wait 1; tap select_hits; until station: GET /stream/hits.mp3; wait 3; screen; tap pause.png; wait 1; screen");
+			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; tap play.png; until station: GET /songinfo/rtl; wait 2; screen; wait 1; tap select_hits; until station: GET /stream/hits.mp3; wait 3; screen; tap pause.png; wait 1; screen");
 			var screens = output.Split("--- screen");
 			Assert.True(ShowsASongOf(screens[1], "rtl"), screens[1]);
 			Assert.True(ShowsASongOf(screens[2], "hits"), screens[2]);
