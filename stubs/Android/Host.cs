@@ -57,6 +57,8 @@ namespace Android
 			return done.Task.Result;
 		}
 
+		public static void Invoke(Action action) => Invoke(() => { action(); return 0; });
+
 		/// <summary>Runs the main loop on this thread until Quit; start runs first on it.</summary>
 		public static void Run(Action start)
 		{
@@ -75,7 +77,7 @@ namespace Android
 		class MainContext : SynchronizationContext
 		{
 			public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
-			public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
+			public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 			public override SynchronizationContext CreateCopy() => this;
 		}
 

@@ -92,16 +92,16 @@ namespace Device
 					{
 						case "": break;
 						case "screen": Print(); break;
-						case "tap": Find(arg, e => e.Tap != null)?.Invoke(e => Host.Invoke(() => { e.Tap(); return 0; })); break;
+						case "tap": Find(arg, e => e.Tap != null)?.Invoke(e => Host.Invoke(() => e.Tap())); break;
 						case "set":
 							var split = arg.LastIndexOf(' ');
-							Find(arg.Substring(0, split), e => e.Set != null)?.Invoke(e => Host.Invoke(() => { e.Set(arg.Substring(split + 1)); return 0; }));
+							Find(arg.Substring(0, split), e => e.Set != null)?.Invoke(e => Host.Invoke(() => e.Set(arg.Substring(split + 1))));
 							break;
-						case "swipe": Host.Invoke(() => { Swipe(arg); return 0; }); break;
-						case "back": Host.Invoke(() => { Host.BackPressed(); return 0; }); break;
-						case "key": Host.Invoke(() => { Host.SetMediaVolume(Host.MediaVolume + (arg == "volume_up" ? 1 : -1)); return 0; }); break;
-						case "home": Host.Invoke(() => { Host.Log("app goes to the background"); Xamarin.Forms.Application.Current.SendSleep(); return 0; }); break;
-						case "open": Host.Invoke(() => { Host.Log("app comes back"); Xamarin.Forms.Application.Current.SendResume(); return 0; }); break;
+						case "swipe": Host.Invoke(() => Swipe(arg)); break;
+						case "back": Host.Invoke(() => Host.BackPressed()); break;
+						case "key": Host.Invoke(() => Host.SetMediaVolume(Host.MediaVolume + (arg == "volume_up" ? 1 : -1))); break;
+						case "home": Host.Invoke(() => { Host.Log("app goes to the background"); Xamarin.Forms.Application.Current.SendSleep(); }); break;
+						case "open": Host.Invoke(() => { Host.Log("app comes back"); Xamarin.Forms.Application.Current.SendResume(); }); break;
 						case "push": Host.Launch(typeof(DraveNo.Droid.MainActivity).Assembly, new Intent("android.intent.action.VIEW").PutExtra("url", arg)); break;
 						case "connection": Host.Connection = arg; Host.Log("connection: " + arg); break;
 						case "until": Until(arg); break;
