@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ApplicationLayer.Enums;
 using ApplicationLayer.Helper;
 using DataLayer;
@@ -50,11 +51,11 @@ namespace BusinessLayer
 				{
 					if (url.Contains("?"))
 					{
-						url += string.Format("&Latitude={0}&Longitude={1}", PositionLatitude, PositionLongitude);
+						url += string.Format(CultureInfo.InvariantCulture, "&Latitude={0}&Longitude={1}", PositionLatitude, PositionLongitude);
 					}
 					else
 					{
-						url += string.Format("?Latitude={0}&Longitude={1}", PositionLatitude, PositionLongitude);
+						url += string.Format(CultureInfo.InvariantCulture, "?Latitude={0}&Longitude={1}", PositionLatitude, PositionLongitude);
 					}
 				}
 			}

@@ -116,7 +116,7 @@ namespace BusinessLayer
                 }
                 catch
                 {
-                    // No msg
+                    HasError = true;
                 }
                 finally
                 {
@@ -174,6 +174,7 @@ namespace BusinessLayer
                 currentHookItem.IsPlaying = true;
             }
 
+            CrossMediaManager.Current.AudioPlayer.MediaFinished -= AudioPlayerOnMediaFinished;
             CrossMediaManager.Current.AudioPlayer.MediaFinished += AudioPlayerOnMediaFinished;
         }
 
@@ -237,7 +238,7 @@ namespace BusinessLayer
             }
             catch
             {
-                // No msg
+                HasError = true;
             }
             finally
             {

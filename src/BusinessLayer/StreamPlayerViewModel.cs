@@ -251,6 +251,8 @@ namespace BusinessLayer
             if (AppStateProvider.Current.AppState.MusicIsPlaying)
             {
                 StreamMetaDataChangedHandler(null, new PropertyChangedEventArgs(nameof(SongArtist)));
+                StreamMetaDataChangedHandler(null, new PropertyChangedEventArgs(nameof(SongTitle)));
+                StreamMetaDataChangedHandler(null, new PropertyChangedEventArgs("CoverUri"));
             }
 
             _audioPlayerStatus = CrossMediaManager.Current.AudioPlayer.Status;
@@ -480,6 +482,7 @@ namespace BusinessLayer
                             break;
                         case MediaPlayerStatus.Stopped:
                         case MediaPlayerStatus.Paused:
+                        case MediaPlayerStatus.Failed:
                             await StartStream();
                             _forceMetaUpdate = true;
                             break;
@@ -554,7 +557,7 @@ namespace BusinessLayer
         private void ChangeVolumeSliderEventHandler(object sender, VolumeChangedEventArgs e)
         {
             onlyVisuelVolumeChange = true;
-            VolumeValue = Convert.ToDouble(e.NewVolume);
+            VolumeValue = Convert.ToDouble(e.NewVolume) / CrossMediaManager.Current.VolumeManager.MaxVolume;
             OnPropertyChanged("VolumeValue");
             onlyVisuelVolumeChange = false;
         }

@@ -123,7 +123,7 @@ namespace ServiceAccessLayer
             var t = new List<Commercial>();
             try
             {
-                t = JsonConvert.DeserializeObject<List<Commercial>>((await getJsonDataFromWeb($"http://app.stationservice.example/ads/{station}")).Item2);
+                t = JsonConvert.DeserializeObject<List<Commercial>>((await getJsonDataFromWeb($"http://app.stationservice.example/ads/{station}")).Item2) ?? t;
             }
             catch (Exception e)
             {

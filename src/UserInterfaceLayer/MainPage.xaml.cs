@@ -423,7 +423,7 @@ namespace UserInterfaceLayer
             var buttonBar = (footerMenu.Content.FindByName("buttonBar") as StackLayout);
 
             // ReSharper disable once PossibleNullReferenceException
-            if (buttonBar.Children.Count > 0)
+            if (buttonBar.Children.Count > 0 && this.mainPageViewModel.InitData.sliderMenu?.Count > 0)
             {
                 var grid = buttonBar.Children.Last();
 
@@ -715,7 +715,7 @@ namespace UserInterfaceLayer
                 //ignored
             }
 
-            return true;
+            return base.OnBackButtonPressed();
         }
 
         /// <summary>

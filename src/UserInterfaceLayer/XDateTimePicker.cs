@@ -18,7 +18,7 @@ namespace UserInterfaceLayer
     BindableProperty.Create("DateTime", typeof(DateTime), typeof(XDateTimePicker), default(DateTime), BindingMode.OneWay);
         /// Maximum DateTime that the picker can set
         public static readonly BindableProperty MaximumDateProperty =
-    BindableProperty.Create("MaximumDate", typeof(DateTime), typeof(XVolumeView), default(DateTime), BindingMode.OneWay);
+    BindableProperty.Create("MaximumDate", typeof(DateTime), typeof(XDateTimePicker), default(DateTime), BindingMode.OneWay);
         /// Minimum DateTime that the picker can set
         public static readonly BindableProperty MinimumDateProperty =
     BindableProperty.Create("MinimumDate", typeof(DateTime), typeof(XDateTimePicker), default(DateTime), BindingMode.OneWay);
@@ -235,7 +235,7 @@ namespace UserInterfaceLayer
 
         DateTime RemoveSeconds(DateTime value)
         {
-            return value.AddSeconds(-value.Second);
+            return value.AddTicks(-(value.Ticks % TimeSpan.TicksPerMinute));
         }
 
         private void XDateTimePicker_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -24,6 +24,7 @@ namespace UserInterfaceLayer
         private bool textAnimationRequested;
 
         private Label content;
+        private Page page;
 
         public XLabel()
         {
@@ -154,6 +155,7 @@ namespace UserInterfaceLayer
                     {
                         textAnimationRequested = true;
                         timer.Start();
+                        WatchPage();
                     }
                 }
             }
@@ -162,6 +164,23 @@ namespace UserInterfaceLayer
                 Children.Clear();
                 Children.Add(content);
             }
+        }
+
+        /// <summary>
+        /// The animation stops while the label's page is not shown and starts again when it appears.
+        /// </summary>
+        private void WatchPage()
+        {
+            if (page != null)
+                return;
+            Element element = this;
+            while (element != null && !(element is Page))
+                element = element.Parent;
+            page = element as Page;
+            if (page == null)
+                return;
+            page.Disappearing += (sender, e) => timer.Stop();
+            page.Appearing += (sender, e) => { if (textAnimationRequested) timer.Start(); };
         }
 
         private void SetFontSize()

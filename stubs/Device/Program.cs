@@ -51,6 +51,7 @@ namespace Device
 					case "--data": data = value; break;
 					case "--station-data": stationData = value; break;
 					case "--connection": Host.Connection = value; break;
+					case "--locale": System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo(value); break;
 					case "--location": Host.Location = value.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray(); break;
 					case "--extra": intent.PutExtra(value.Split('=')[0], value.Substring(value.IndexOf('=') + 1)); break;
 					default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
@@ -194,7 +195,6 @@ namespace Device
 				entry.Text ??= "tap area: " + string.Join(", ", Inside(element));
 				entries.Add(entry);
 			}
-			if (element is UserInterfaceLayer.XLabel) return;
 			if (element is ListView list)
 			{
 				if (list.Header is View header) Walk(header, x, entries);
@@ -223,7 +223,6 @@ namespace Device
 			var entry = new Entry();
 			switch (element)
 			{
-				case UserInterfaceLayer.XLabel label: entry.Text = string.IsNullOrEmpty(label.Text) ? null : "text: " + label.Text; break;
 				case Label label: entry.Text = string.IsNullOrEmpty(label.Text) ? null : "text: " + label.Text; break;
 				case Button button: entry.Text = "button: " + button.Text; entry.Tap = ((IButtonController)button).SendClicked; break;
 				case Image image: entry.Text = image.Source == null ? null : "image: " + Source(image.Source); break;

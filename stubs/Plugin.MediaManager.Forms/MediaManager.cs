@@ -113,7 +113,7 @@ namespace Plugin.MediaManager
 	{
 		public VolumeManager()
 		{
-			Host.MediaVolumeChanged += () => VolumeChanged?.Invoke(this, new VolumeChangedEventArgs((float)Host.MediaVolume / MaxVolume));
+			Host.MediaVolumeChanged += () => VolumeChanged?.Invoke(this, new VolumeChangedEventArgs(Host.MediaVolume));
 		}
 
 		public int CurrentVolume { get => Host.MediaVolume; set => Host.SetMediaVolume(value); }

@@ -59,7 +59,7 @@ namespace StationService
 					{
 						["title"] = (string)song["title"], ["artist"] = (string)song["artist"], ["titleID"] = song["titleID"].ToString(),
 						["airtime"] = airtime, ["shopable"] = song["offers"].AsArray().Count > 0,
-						["cover"] = $"{Host}/cover/{song["titleID"]}.png", ["hook"] = $"{Host}/hook/{song["titleID"]}.mp3"
+						["cover"] = Cover(song), ["hook"] = $"{Host}/hook/{song["titleID"]}.mp3"
 					});
 				return Answer(aired);
 			});
@@ -92,7 +92,7 @@ namespace StationService
 				return Answer(new JsonObject
 				{
 					["interpret"] = (string)song["artist"], ["title"] = (string)song["title"],
-					["autoID"] = song["titleID"].ToString(), ["cover_url"] = $"{Host}/cover/{song["titleID"]}.png"
+					["autoID"] = song["titleID"].ToString(), ["cover_url"] = Cover(song)
 				});
 			});
 			app.MapGet("/stream/{file}", async (HttpContext context, string file) =>
@@ -119,7 +119,7 @@ namespace StationService
 						if (withMeta)
 						{
 							var song = OnAir(songs);
-							var text = Encoding.UTF8.GetBytes($"StreamTitle='{song["artist"]} - {song["title"]}';StreamUrl='{Host}/cover/{song["titleID"]}.png';");
+							var text = Encoding.UTF8.GetBytes($"StreamTitle='{song["artist"]} - {song["title"]}';StreamUrl='{Cover(song)}';");
 							var block = new byte[1 + (text.Length + 15) / 16 * 16];
 							block[0] = (byte)((block.Length - 1) / 16);
 							text.CopyTo(block, 1);
@@ -156,6 +156,9 @@ namespace StationService
 				airtime += (long)songs[i]["length"];
 			}
 		}
+
+		/// <summary>A song's own cover URL, else the one the service serves by its title id.</summary>
+		static string Cover(JsonNode song) => (string)song["cover"] ?? $"{Host}/cover/{song["titleID"]}.png";
 
 		static JsonNode OnAir(JsonArray songs)
 		{

@@ -8,13 +8,17 @@ namespace DraveNo.Tests
 		[Fact]
 		public void FooterWebItemShowsItsUrlWithTheLocation_PullReloads_PlayerButtonReturns()
 		{
-			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; wait 1; tap news.png; until web view loads; screen; swipe down; until web view loads; wait 1; tap radio.png; wait 1; screen", "--location", "51.48,11.97");
+			// No default header: the traffic item has no header at all.
+			var station = Phone.StationData("init/HRRTL.json", init => { init["defaults"].AsObject().Remove("header"); init["sliderMenu"][0].AsObject().Remove("header"); });
+			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; wait 1; tap news.png; until web view loads; screen; swipe down; until web view loads; wait 1; tap radio.png; wait 1; screen; "
+				+ "tap traffic.png; until web view loads: https://traffic", "--location", "51.48,11.97", "--locale", "de-DE", "--station-data", station);
 			var web = output.Split("--- screen")[1];
 			Assert.Contains("web: https://news.example/hrrtl?Latitude=51.48&Longitude=11.97", web);
 			Assert.Contains("image: http://app.stationservice.example/files/header_news.png", web);
 			Assert.Contains("news_selected.png", web);
 			Assert.Equal(3, output.Split("web view loads: https://news.example/hrrtl").Length);
 			Assert.Contains("image: play.png", output.Split("--- screen")[2]);
+			Assert.Contains("web view loads: https://traffic.example/map?region=halle", output);
 		}
 
 		[Fact]

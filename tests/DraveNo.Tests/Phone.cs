@@ -27,16 +27,19 @@ namespace DraveNo.Tests
 			return output.Result;
 		}
 
-		/// <summary>A copy of the station service's data folder, changed for one test.</summary>
-		public static string StationData(string file, Action<JsonNode> change)
+		/// <summary>A copy of the station service's data folder, changed for one test; a given copy is changed further.</summary>
+		public static string StationData(string file, Action<JsonNode> change, string copy = null)
 		{
-			var copy = Directory.CreateTempSubdirectory("station-").FullName;
 			var source = Path.Combine(AppContext.BaseDirectory, "station-data");
-			foreach (var path in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			if (copy == null)
 			{
-				var target = Path.Combine(copy, Path.GetRelativePath(source, path));
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(path, target);
+				copy = Directory.CreateTempSubdirectory("station-").FullName;
+				foreach (var path in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+				{
+					var target = Path.Combine(copy, Path.GetRelativePath(source, path));
+					Directory.CreateDirectory(Path.GetDirectoryName(target));
+					File.Copy(path, target);
+				}
 			}
 			var json = JsonNode.Parse(File.ReadAllText(Path.Combine(copy, file)));
 			change(json);

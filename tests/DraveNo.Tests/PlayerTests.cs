@@ -15,15 +15,17 @@ namespace DraveNo.Tests
 			Songs[code].AsArray().Any(song => output.Contains("text: " + song["artist"]) && output.Contains("text: " + song["title"]));
 
 		[Fact]
-		public void PlayPlaysTheMp3StreamAndPauseStopsIt_PlayingIsResumedAtTheNextStart()
+		public void PlayPlaysTheMp3StreamPauseStopsItAndAFailedOneRestarts_PlayingIsResumedAtTheNextStart()
 		{
 			var data = Phone.NewData();
-			var output = Phone.Run(data, "until screen: MainPage; tap play.png; until media audio play; until pause.png; screen; tap pause.png; until play.png; screen; tap play.png; until pause.png");
+			var output = Phone.Run(data, "until screen: MainPage; tap play.png; until media audio play; until pause.png; screen; tap pause.png; until play.png; screen; tap play.png; until pause.png; "
+				+ "tap pause.png; until play.png; connection none; tap play.png; until media audio failed; until x_button; connection WiFi; tap x_button; until pause.png");
 			Assert.Contains("media audio play: http://app.stationservice.example/stream/rtl.mp3", output);
 			var screens = output.Split("--- screen");
 			Assert.Contains("image: pause.png", screens[1]);
 			Assert.Contains("image: play.png", screens[2]);
 			Assert.Contains("media audio stop", output);
+			Assert.Matches("media audio failed(.|\n)*media audio play: http://app.stationservice.example/stream/rtl.mp3", output);
 			Assert.Contains("media audio play: http://app.stationservice.example/stream/rtl.mp3", Phone.Run(data, "until media audio play"));
 		}
 
@@ -53,13 +55,21 @@ namespace DraveNo.Tests
 		[Fact]
 		public void NowPlayingComesFromSongInfoOrIcyMetadataAndIsClearedOnStop()
 		{
-			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; tap play.png; until station: GET /songinfo/rtl; wait 2; screen; wait 1; tap select_hits; until station: GET /stream/hits.mp3; wait 3; screen; tap pause.png; wait 1; screen");
-			var screens = output.Split("--- screen");
+			// The hits covers carry a query; the rtl stream has no default cover of its own, so the app's shows.
+			var station = Phone.StationData("songs.json", songs => songs["hits"].AsArray().ToList().ForEach(song =>
+				song["cover"] = $"http://app.stationservice.example/cover/{song["titleID"]}.png?size=300"));
+			Phone.StationData("init/HRRTL.json", init => init["player"]["streams"][0].AsObject().Remove("defaultCoverImage"), station);
+			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; tap play.png; until station: GET /songinfo/rtl; wait 2; screen; tap pause.png; wait 1; screen; "
+				+ "tap select_hits; until station: GET /stream/hits.mp3; wait 3; screen; tap pause.png; wait 1; screen", "--station-data", station);
+			var screens = output.Split("--- screen").Select(screen => screen.Split("\n---")[0]).ToArray();
 			Assert.True(ShowsASongOf(screens[1], "rtl"), screens[1]);
-			Assert.True(ShowsASongOf(screens[2], "hits"), screens[2]);
-			Assert.Matches("image: http://app.stationservice.example/cover/11\\d\\d.png", screens[2]);
-			Assert.False(ShowsASongOf(screens[3], "hits"));
-			Assert.Contains("image: http://app.stationservice.example/files/cover_hits.png", screens[3]);
+			Assert.False(ShowsASongOf(screens[2], "rtl"));
+			Assert.DoesNotContain("/cover/", screens[2]);
+			Assert.Equal(2, screens[2].Split("image: defaultCover.png").Length - 1);
+			Assert.True(ShowsASongOf(screens[3], "hits"), screens[3]);
+			Assert.Matches("image: http://app.stationservice.example/cover/11\\d\\d.png\\?size=300\n", screens[3]);
+			Assert.False(ShowsASongOf(screens[4], "hits"));
+			Assert.Contains("image: http://app.stationservice.example/files/cover_hits.png", screens[4]);
 		}
 
 		[Fact]

@@ -32,9 +32,9 @@ namespace DraveNo.Tests
 		[Fact]
 		public void HookPreviewPausesTheStreamWhichResumesWhenTheHookStopsOrEnds()
 		{
-			var output = Phone.Run(Phone.NewData(), OpenLastHour + "; tap laut.png; until media audio play; wait 1; screen; tap pause.png; until media audio play; wait 1; tap laut.png; until media audio finished; until media audio play");
+			var output = Phone.Run(Phone.NewData(), OpenLastHour + "; tap laut.png; until media audio play; wait 1; screen; tap pause.png; until media audio play; wait 1; tap laut.png; wait 1; tap laut.png; until media audio finished; until media audio play; wait 2");
 			var hookPlays = Regex.Matches(output, @"log: media audio play: http://app.stationservice.example/hook/\d+.mp3").Count;
-			Assert.Equal(2, hookPlays);
+			Assert.Equal(3, hookPlays);
 			Assert.Contains("image: pause.png", output.Split("--- screen")[1]);
 			Assert.Equal(3, Regex.Matches(output, "log: media audio play: http://app.stationservice.example/stream/rtl.mp3").Count);
 			Assert.True(output.LastIndexOf("media audio finished: http://app.stationservice.example/hook/") < output.LastIndexOf("media audio play: http://app.stationservice.example/stream/rtl.mp3"));

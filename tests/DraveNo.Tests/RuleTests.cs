@@ -71,10 +71,11 @@ namespace DraveNo.Tests
 		[Fact]
 		public void DateTimePickerReportsTheChosenDateAndTimeOnlyWhenTheUserChangesIt()
 		{
+			SynchronizationContext.SetSynchronizationContext(null); // the picker's delayed checks run on the pool, not behind other tests
 			var picker = new XDateTimePicker();
 			DateChangedEventArgs chosen = null;
 			picker.DateSelected += (s, e) => chosen = e;
-			picker.DateTime = new DateTime(2026, 12, 18, 10, 0, 0);
+			picker.DateTime = new DateTime(2026, 12, 18, 10, 0, 30, 500);
 			Thread.Sleep(400);
 			Assert.Null(chosen);
 			((TimePicker)picker.Children[1]).Time = new TimeSpan(8, 30, 0);

@@ -18,7 +18,11 @@ namespace DraveNo.Tests
 			return data;
 		}
 
-		static string OnlyAd(int type) => Phone.StationData("ads/HRRTL.json", ads => ads.AsArray().Where(ad => (int)ad["type"] != type).ToList().ForEach(ad => ads.AsArray().Remove(ad)));
+		static string OnlyAd(int type, int? closing = null) => Phone.StationData("ads/HRRTL.json", ads =>
+		{
+			ads.AsArray().Where(ad => (int)ad["type"] != type).ToList().ForEach(ad => ads.AsArray().Remove(ad));
+			if (closing != null) ads[0]["closing"] = closing;
+		});
 
 		[Fact]
 		public void StartShowsMainPageWithTheStationsStreams()
@@ -53,12 +57,13 @@ namespace DraveNo.Tests
 		}
 
 		[Fact]
-		public void VideoAdPlaysTheCachedVideoUntilClosing()
+		public void VideoAdPlaysTheCachedVideoUntilItEnds()
 		{
-			var video = new[] { "--station-data", OnlyAd(0) };
+			var video = new[] { "--station-data", OnlyAd(0, closing: 60) };
 			var output = Phone.Run(CachedAds(Phone.NewData(), video), "until screen: SplashScreen; screen; until screen: MainPage", video);
 			Assert.Matches("media video play: file://.*/commercialCache/advideo.mp4", output);
 			Assert.Contains("video view", output);
+			Assert.True(output.IndexOf("media video finished") < output.IndexOf("screen: MainPage"));
 		}
 
 		[Fact]

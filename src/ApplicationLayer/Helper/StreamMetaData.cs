@@ -176,7 +176,7 @@ namespace ApplicationLayer.Helper
                     }
                     catch (Exception e)
                     {
-                        return new Uri("defaultCover.png");
+                        return null;
                     }
                 }
                 else
@@ -222,9 +222,9 @@ namespace ApplicationLayer.Helper
             {
                 var m = CrossMediaManager.Current;
                 var state = m.AudioPlayer.Status;
-                // While stopped, or while buffering once a fetch has run, the info is cleared
-                // instead of fetched unless the caller forces it. Before the first fetch,
-                // buffering still fetches.
+                // While stopped, or while buffering before the first fetch, the info is cleared
+                // instead of fetched unless the caller forces it. Once a fetch has run,
+                // buffering fetches too.
                 if (state == MediaPlayerStatus.Stopped || (!FirstRun && state == MediaPlayerStatus.Buffering))
                 {
                     if (!forceUpdateRegardlessOfState)
@@ -237,7 +237,7 @@ namespace ApplicationLayer.Helper
                 }
                 try
                 {
-                    // From now on, buffering counts as "not playing" in the check above.
+                    // From now on, buffering no longer clears the info in the check above.
                     FirstRun = true;
                     // A stream with a song-info service is read as JSON; otherwise the ICY
                     // metadata is read from the audio stream itself.
@@ -310,7 +310,7 @@ namespace ApplicationLayer.Helper
             SongTitle = "";
             SongId = "-1";
             // No default cover on the stream: the cover is cleared.
-            if (string.IsNullOrEmpty(Stream?.defaultCoverImage.url))
+            if (string.IsNullOrEmpty(Stream?.defaultCoverImage?.url))
             {
                 CoverUri = null;
                 return;
@@ -327,7 +327,7 @@ namespace ApplicationLayer.Helper
                 // Ten-second buckets, e.g. 1234567895 s gives 123456789. Requests within one
                 // window share a URL; the next window gets a new one.
                 var timestamp = Math.Floor((double)DateTimeOffset.Now.ToUnixTimeSeconds() / 10);
-                WebClient webClient = new WebClient();
+                using WebClient webClient = new WebClient();
                 dynamic parsedData = JsonConvert.DeserializeObject(webClient.DownloadString(Stream.songInfoURL + "?v=" + timestamp));
                 // The answer must have "success" true. The payload is taken from "result", or
                 // "data" when "result" is absent.
@@ -364,6 +364,7 @@ namespace ApplicationLayer.Helper
             }
             catch (Exception e)
             {
+                EmptyInfo();
             }
         }
 
@@ -422,7 +423,7 @@ namespace ApplicationLayer.Helper
                 {
                     if (!string.IsNullOrEmpty(channel_infoline))
                     {
-                        string[] info = channel_infoline.Split('=');
+                        string[] info = channel_infoline.Split(new[] { '=' }, 2);
                         dict.Add(info[0], info[1]);
 
                     }

@@ -275,15 +275,16 @@ namespace DraveNo.Droid
                 {
                     // Video playback starts here, when the page appears, not in the constructor.
                     await _mediaPlayer.Play("file://" + CommercialVideoSource, MediaFileType.Video);
-                    // && binds tighter than ||. The loop continues while (not paused, within
-                    // closing, source set and not skipped), or while under minTime.
-                    while (_mediaPlayer.VideoPlayer.Status != MediaPlayerStatus.Paused && ((stopwatch.Elapsed.TotalSeconds <= _closing) &&
+                    // && binds tighter than ||. The loop continues while (not paused or stopped,
+                    // within closing, source set and not skipped), or while under minTime.
+                    while (_mediaPlayer.VideoPlayer.Status != MediaPlayerStatus.Paused && _mediaPlayer.VideoPlayer.Status != MediaPlayerStatus.Stopped && ((stopwatch.Elapsed.TotalSeconds <= _closing) &&
                            !string.IsNullOrEmpty(CommercialVideoSource) && !skipped) || stopwatch.Elapsed.TotalSeconds < minTime)
                     {
                         CanSkipped(stopwatch.Elapsed.TotalSeconds);
                         await Task.Delay(250);
 
                     }
+                    _mediaPlayer.VideoPlayer.StatusChanged -= VideoPlayerOnStatusChanged;
                 }
 
                 // Hides the ad views before the page is replaced.

@@ -104,7 +104,7 @@ namespace UserInterfaceLayer.Helpers
 
             grid.Children.Add(view, 0, 1); ;
 
-            if (!string.IsNullOrEmpty(item.header.bgColor))
+            if (!string.IsNullOrEmpty(item?.header?.bgColor))
                 this.grid.BackgroundColor = Color.FromHex(item.header.bgColor);
             Content = grid;
 
