@@ -16,22 +16,22 @@ namespace ServiceAccessLayer
         private static HttpClient client = new HttpClient();
         private static async Task<Tuple<int, string>> getJsonDataFromWeb(string queryString)
         {
-            string u = GetRequestUrl(queryString);
-            using (HttpResponseMessage r = await client.GetAsync(u))
+            string url = GetRequestUrl(queryString);
+            using (HttpResponseMessage httpResponse = await client.GetAsync(url))
             {
-                int d = 0;
-                dynamic o = null;
+                int status = 0;
+                dynamic result = null;
                 try
                 {
-                    if (r != null)
+                    if (httpResponse != null)
                     {
-                        dynamic response = JsonConvert.DeserializeObject(r.Content.ReadAsStringAsync().Result);
+                        dynamic response = JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
                         bool success = (bool)response["success"].Value;
-                        d = 1;
+                        status = 1;
                         if (success)
                         {
-                            o = response["result"];
-                            d = 2;
+                            result = response["result"];
+                            status = 2;
                         }
                     }
                 }
@@ -39,15 +39,15 @@ namespace ServiceAccessLayer
                 {
                     return null;
                 }
-                string s = string.Empty;
+                string json = string.Empty;
                 try
                 {
-                    s = o.ToString();
+                    json = result.ToString();
                 }
                 catch (Exception)
                 {
                 }
-                return new Tuple<int, string>(d, s);
+                return new Tuple<int, string>(status, json);
             }
         }
         public static string GetRequestUrl(string queryString)
@@ -56,84 +56,84 @@ namespace ServiceAccessLayer
         }
         public static async Task<InitData> getInitData(string station)
         {
-            var u = new InitData();
+            var initData = new InitData();
             try
             {
-                u = JsonConvert.DeserializeObject<InitData>((await getJsonDataFromWeb($"http://app.stationservice.example/init/{station}")).Item2);
+                initData = JsonConvert.DeserializeObject<InitData>((await getJsonDataFromWeb($"http://app.stationservice.example/init/{station}")).Item2);
             }
             catch (Exception e)
             {
 
             }
             try {
-                var t = Time.GetUnixTimeNow();
-                foreach (var item in u.footerMenu)
+                var now = Time.GetUnixTimeNow();
+                foreach (var item in initData.footerMenu)
                 {
-                    var h = item.header;
-                    if (h == null)
-                        h = u.defaults.header;
+                    var header = item.header;
+                    if (header == null)
+                        header = initData.defaults.header;
                     else
                     {
-                        if (string.IsNullOrEmpty(h.bgColor))
-                            h.bgColor = u.defaults.header.bgColor;
-                        if (h.image == null)
-                            h.image = u.defaults.header.image;
+                        if (string.IsNullOrEmpty(header.bgColor))
+                            header.bgColor = initData.defaults.header.bgColor;
+                        if (header.image == null)
+                            header.image = initData.defaults.header.image;
                     }
-                    item.header = h;
+                    item.header = header;
                 }
-                u.footerMenu.RemoveAll(item => item.startTime > t || item.endTime < t);
-                foreach (var item in u.sliderMenu)
+                initData.footerMenu.RemoveAll(item => item.startTime > now || item.endTime < now);
+                foreach (var item in initData.sliderMenu)
                 {
-                    var h = item.header;
-                    if (h == null)
-                        h = u.defaults.header;
+                    var header = item.header;
+                    if (header == null)
+                        header = initData.defaults.header;
                     else
                     {
-                        if (string.IsNullOrEmpty(h.bgColor))
-                            h.bgColor = u.defaults.header.bgColor;
-                        if (h.image == null)
-                            h.image = u.defaults.header.image;
+                        if (string.IsNullOrEmpty(header.bgColor))
+                            header.bgColor = initData.defaults.header.bgColor;
+                        if (header.image == null)
+                            header.image = initData.defaults.header.image;
                     }
                     if (item.fgColor == null)
-                        item.fgColor = u.defaults.slider.fgColor;
-                    item.header = h;
+                        item.fgColor = initData.defaults.slider.fgColor;
+                    item.header = header;
                 }
-                u.sliderMenu.RemoveAll(item => item.startTime > t || item.endTime < t);
-                if (u.player.background == null)
-                    u.player.background = u.defaults.background;
-                var StreamsToRemove = new List<Stream>();
-                foreach (var item in u.player.streams)
+                initData.sliderMenu.RemoveAll(item => item.startTime > now || item.endTime < now);
+                if (initData.player.background == null)
+                    initData.player.background = initData.defaults.background;
+                var streamsToRemove = new List<Stream>();
+                foreach (var item in initData.player.streams)
                 {
-                    if (item.startTime > t || item.endTime < t)
-                        StreamsToRemove.Add(item);
+                    if (item.startTime > now || item.endTime < now)
+                        streamsToRemove.Add(item);
                 }
-                foreach (var item in StreamsToRemove)
+                foreach (var item in streamsToRemove)
                 {
-                    u.player.streams.Remove(item);
+                    initData.player.streams.Remove(item);
                 }
             }
             catch (Exception e)
             {
 
             }
-            return u;
+            return initData;
         }
         public static async Task<List<Commercial>> getCommercials(string station)
         {
-            var t = new List<Commercial>();
+            var commercials = new List<Commercial>();
             try
             {
-                t = JsonConvert.DeserializeObject<List<Commercial>>((await getJsonDataFromWeb($"http://app.stationservice.example/ads/{station}")).Item2) ?? t;
+                commercials = JsonConvert.DeserializeObject<List<Commercial>>((await getJsonDataFromWeb($"http://app.stationservice.example/ads/{station}")).Item2) ?? commercials;
             }
             catch (Exception e)
             {
 
             }
-            return t;
+            return commercials;
         }
         public static async Task<List<PlayListItem>> getPlayList(string streamCode, DateTime date, int hour = -1)
         {
-            var pl = new List<PlayListItem>();
+            var playList = new List<PlayListItem>();
             try
             {
 
@@ -148,36 +148,36 @@ namespace ServiceAccessLayer
                 var val = await getJsonDataFromWeb(url);
                 if (val.Item1 != 1)
                 {
-                    pl = JsonConvert.DeserializeObject<List<PlayListItem>>(val.Item2);
+                    playList = JsonConvert.DeserializeObject<List<PlayListItem>>(val.Item2);
                 }
             }
             catch (Exception e)
             {
                 return null;
             }
-            pl.Reverse();
-            return pl;
+            playList.Reverse();
+            return playList;
         }
         public static async Task<List<ShopItem>> getShopItem(string station, string titleID)
         {
-            List<ShopItem> item = new List<ShopItem>();
+            List<ShopItem> items = new List<ShopItem>();
             try
             {
-                var t = await getJsonDataFromWeb($"http://app.stationservice.example/shop/{station}/{titleID}");
-                if (t.Item1 != 1)
+                var data = await getJsonDataFromWeb($"http://app.stationservice.example/shop/{station}/{titleID}");
+                if (data.Item1 != 1)
                 {
-                    item = JsonConvert.DeserializeObject<List<ShopItem>>(t.Item2);
-                    foreach (var i in item)
+                    items = JsonConvert.DeserializeObject<List<ShopItem>>(data.Item2);
+                    foreach (var item in items)
                     {
-                        if (!i.albumPrice.HasValue)
-                            i.albumPrice = 0.0m;
-                        if (!i.trackPrice.HasValue)
-                            i.trackPrice = i.albumPrice;
-                        if (i.trackLink == string.Empty)
-                            i.trackLink = i.albumLink;
+                        if (!item.albumPrice.HasValue)
+                            item.albumPrice = 0.0m;
+                        if (!item.trackPrice.HasValue)
+                            item.trackPrice = item.albumPrice;
+                        if (item.trackLink == string.Empty)
+                            item.trackLink = item.albumLink;
                     }
                 }
-                return item;
+                return items;
             }
             catch (Exception e)
             {
