@@ -14,7 +14,7 @@ namespace UserInterfaceLayer
             InitializeComponent();
             BindingContext = vm;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 WarningLabel.FontSize = 12;
                 NeverAgainLabel.FontSize = 10;

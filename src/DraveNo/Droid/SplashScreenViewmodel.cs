@@ -78,7 +78,7 @@ namespace DraveNo.Droid
         
         public SplashScreenViewmodel(SplashScreen pageRef)
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
                 SplashBackground = "start_screen.png";
             else
             {
@@ -118,7 +118,7 @@ namespace DraveNo.Droid
                     // shown.
                     _delay = 0;
                     CommercialIsImage = true;
-                    if (Device.RuntimePlatform == "Android")
+                    if (Device.RuntimePlatform == Device.Android)
                         CommercialImageSource = "start_screen.png";
                     else
                     {
@@ -182,13 +182,13 @@ namespace DraveNo.Droid
 
         private void VideoPlayerOnStatusChanged(object sender, Plugin.MediaManager.Abstractions.EventArguments.StatusChangedEventArgs statusChangedEventArgs)
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 var _density = DependencyService.Get<IDeviceInfo>().GetScreenDensity();
                 var _dimensions = DependencyService.Get<IDeviceInfo>().GetScreenBounds();
             }
             // On iOS the outer cells collapse to zero and the video takes the whole grid.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 OuterWidth = new GridLength(0, GridUnitType.Absolute);
                 OuterHeight = new GridLength(0, GridUnitType.Absolute);
@@ -252,7 +252,7 @@ namespace DraveNo.Droid
                     // that is about 360 polls.
                     while ( !skipped && stopwatch.Elapsed.TotalSeconds <= _closing)
                     {
-                        CanSkipped(stopwatch.Elapsed.TotalSeconds);
+                        ShowSkipWhenDue(stopwatch.Elapsed.TotalSeconds);
                         await Task.Delay(250);
                     }
                 }
@@ -263,7 +263,7 @@ namespace DraveNo.Droid
                     // minTime seconds have passed.
                     while ((_mediaPlayer.Status != MediaPlayerStatus.Paused && (_mediaPlayer.Status != MediaPlayerStatus.Stopped) && (stopwatch.Elapsed.TotalSeconds <= _closing) && !skipped) || stopwatch.Elapsed.TotalSeconds < minTime)
                     {
-                        CanSkipped(stopwatch.Elapsed.TotalSeconds);
+                        ShowSkipWhenDue(stopwatch.Elapsed.TotalSeconds);
                         await Task.Delay(250);
                     }
                     // The ad audio is stopped before moving on, so it does not keep playing on the
@@ -280,7 +280,7 @@ namespace DraveNo.Droid
                     while (_mediaPlayer.VideoPlayer.Status != MediaPlayerStatus.Paused && _mediaPlayer.VideoPlayer.Status != MediaPlayerStatus.Stopped && ((stopwatch.Elapsed.TotalSeconds <= _closing) &&
                            !string.IsNullOrEmpty(CommercialVideoSource) && !skipped) || stopwatch.Elapsed.TotalSeconds < minTime)
                     {
-                        CanSkipped(stopwatch.Elapsed.TotalSeconds);
+                        ShowSkipWhenDue(stopwatch.Elapsed.TotalSeconds);
                         await Task.Delay(250);
 
                     }
@@ -312,7 +312,7 @@ namespace DraveNo.Droid
             Application.Current.MainPage = new MainPage(dataToLoad);
         }
 
-        private void CanSkipped(double totalSeconds)
+        private void ShowSkipWhenDue(double totalSeconds)
         {
             // The button appears at the first poll where the elapsed time reaches _delay. For
             // example, with _delay 5 it shows about 5 s in. It is never hidden again.
@@ -334,14 +334,14 @@ namespace DraveNo.Droid
         {
             // The ad list is fetched 5 s after this method starts.
             await Task.Delay(5000);
-            var secondStation = DataAccess.GetStation();
-            var commercials = await ServiceAccessLayer.Json.getCommercials(secondStation);
+            var station = DataAccess.GetStation();
+            var commercials = await ServiceAccessLayer.Json.getCommercials(station);
             // The new list is stored before the cache files are compared with it.
             DataAccess.SetCommercials(commercials);
             
             //try delete old commercials
-            var deletetDir = DependencyService.Get<IFileHandler>().GetPersonalPath() + "/commercialCache/";
-            var existingFiles = DependencyService.Get<IFileHandler>().GetFilesInFolder(deletetDir);
+            var cacheDir = DependencyService.Get<IFileHandler>().GetPersonalPath() + "/commercialCache/";
+            var existingFiles = DependencyService.Get<IFileHandler>().GetFilesInFolder(cacheDir);
             foreach (var file in existingFiles)
             {
                 // A file is kept when its name without extension matches an asset or audio hash in
@@ -352,28 +352,28 @@ namespace DraveNo.Droid
                 {
                     // Entries are joined to the folder path, so they are expected to be bare file
                     // names.
-                    File.Delete(deletetDir + file);
+                    File.Delete(cacheDir + file);
 
                 }
             }
 
-            foreach (var VARIABLE in commercials)
+            foreach (var commercial in commercials)
             {
-                var sqlLiteCommercial = new CommercialSQLite(VARIABLE);
+                var sqlLiteCommercial = new CommercialSQLite(commercial);
                 
                 // Audio is downloaded only for AudioImage ads, and only when no cached file
                 // carries its hash.
-                if (!existingFiles.Any(x => Path.GetFileNameWithoutExtension(x) == VARIABLE.audioFile?.hash)
-                    && VARIABLE.type == CommercialType.AudioImage)
+                if (!existingFiles.Any(x => Path.GetFileNameWithoutExtension(x) == commercial.audioFile?.hash)
+                    && commercial.type == CommercialType.AudioImage)
                 {
-                    var newFile = ServiceAccessLayer.Media.GetFileAsStream(VARIABLE.audioFile.url);
+                    var newFile = ServiceAccessLayer.Media.GetFileAsStream(commercial.audioFile.url);
                     DependencyService.Get<IFileHandler>().SaveFile(sqlLiteCommercial.CachedAudioPath, newFile);
                 }
                     
                 // The asset is downloaded for every ad type whose hash has no cached file.
-                if (!existingFiles.Any(x => Path.GetFileNameWithoutExtension(x) == VARIABLE.assetFile?.hash))
+                if (!existingFiles.Any(x => Path.GetFileNameWithoutExtension(x) == commercial.assetFile?.hash))
                 {
-                    var newFile = ServiceAccessLayer.Media.GetFileAsStream(VARIABLE.assetFile.url);
+                    var newFile = ServiceAccessLayer.Media.GetFileAsStream(commercial.assetFile.url);
                     DependencyService.Get<IFileHandler>().SaveFile(sqlLiteCommercial.CachedAssetPath, newFile);
                 }
             }
