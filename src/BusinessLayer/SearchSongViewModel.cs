@@ -23,7 +23,7 @@ namespace BusinessLayer
         bool streamWasPlaying = false;
         MainPage _pageRef;
         PlayListItem currentHookItem;
-        static object _chi_lock = new object();
+        static object _currentHookItemLock = new object();
 
         #region properties
 
@@ -148,7 +148,7 @@ namespace BusinessLayer
         void OnPlaySong(PlayListItem item)
         {
             bool alreadyRunning;
-            lock(_chi_lock)
+            lock(_currentHookItemLock)
             {
                 alreadyRunning = (item.hook == currentHookItem?.hook);
             }
@@ -168,7 +168,7 @@ namespace BusinessLayer
             CrossMediaManager.Current.AudioPlayer.Stop();
             CrossMediaManager.Current.AudioPlayer.Play(new MediaFile(item.hook, MediaFileType.Audio));
             hookPlaying = true;
-            lock(_chi_lock)
+            lock(_currentHookItemLock)
             {
                 currentHookItem = item;
                 currentHookItem.IsPlaying = true;
@@ -184,7 +184,7 @@ namespace BusinessLayer
             {
                 hookPlaying = false;
                 await CrossMediaManager.Current.AudioPlayer.Stop();
-                lock (_chi_lock)
+                lock (_currentHookItemLock)
                 {
                     if (currentHookItem != null)
                     {
@@ -207,14 +207,14 @@ namespace BusinessLayer
         // Go to buy song page
         async void OnBuySong(PlayListItem item)
         {
-            Uri coverUriDefault = null;
+            Uri coverUri = null;
 
             if (item.cover != null)
             {
-                coverUriDefault = new Uri(item.cover);
+                coverUri = new Uri(item.cover);
             }
 
-            await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new BuySongPage(item.artist, item.title, coverUriDefault, item.titleID, StreamMetaData.Current.Stream.code), true);
+            await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new BuySongPage(item.artist, item.title, coverUri, item.titleID, StreamMetaData.Current.Stream.code), true);
         }
 
         public async void OnDateSelected(DateTime dateTime)

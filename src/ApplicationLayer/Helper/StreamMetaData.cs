@@ -41,7 +41,7 @@ namespace ApplicationLayer.Helper
         MediaFile _mediafile;
         Stream _stream;
         Uri _coverUri;
-        bool FirstRun;
+        bool hasFetched;
         private StreamMetaData()
         {
             timer = new System.Timers.Timer(INTERVAL);
@@ -225,7 +225,7 @@ namespace ApplicationLayer.Helper
                 // While stopped, or while buffering before the first fetch, the info is cleared
                 // instead of fetched unless the caller forces it. Once a fetch has run,
                 // buffering fetches too.
-                if (state == MediaPlayerStatus.Stopped || (!FirstRun && state == MediaPlayerStatus.Buffering))
+                if (state == MediaPlayerStatus.Stopped || (!hasFetched && state == MediaPlayerStatus.Buffering))
                 {
                     if (!forceUpdateRegardlessOfState)
                     {
@@ -238,12 +238,12 @@ namespace ApplicationLayer.Helper
                 try
                 {
                     // From now on, buffering no longer clears the info in the check above.
-                    FirstRun = true;
+                    hasFetched = true;
                     // A stream with a song-info service is read as JSON; otherwise the ICY
                     // metadata is read from the audio stream itself.
                     if (Stream.songInfoURL != "")
                     {
-                        GetStreamMetaNew();
+                        GetSongInfo();
                     }
                     else
                     {
@@ -277,7 +277,7 @@ namespace ApplicationLayer.Helper
                             // The file name of the URL becomes the id, e.g. ".../12345.jpg" gives
                             // "12345".
                             SongId = GetTrackIdFromStreamUrl(streamUrl);
-                            CoverUri = new Uri(data["StreamUrl"].TrimEnd('\'').TrimStart('\'').Replace(" ", ""));
+                            CoverUri = new Uri(streamUrl);
                         }
                     }
 
@@ -319,7 +319,7 @@ namespace ApplicationLayer.Helper
 
         }
 
-        private void GetStreamMetaNew()
+        private void GetSongInfo()
         {
             try
             {

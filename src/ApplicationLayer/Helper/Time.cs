@@ -7,8 +7,8 @@ namespace ApplicationLayer.Helper
         public static long GetUnixTimeNow()
         {
             // The epoch is converted to local time, so the span is measured from local midnight.
-            DateTime TimeNowUTC = new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
-            TimeSpan span = DateTime.Now - TimeNowUTC;
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
+            TimeSpan span = DateTime.Now - epoch;
 
             double unixtime = span.TotalSeconds;
             if (DateTime.Now.IsDaylightSavingTime())
@@ -21,13 +21,13 @@ namespace ApplicationLayer.Helper
 
         public static DateTime getDateFromUnix(long unix)
         {
-            DateTime TimeNowUTC = new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
-            TimeNowUTC = TimeNowUTC.AddSeconds(unix);
-            if (TimeNowUTC.IsDaylightSavingTime())
+            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime();
+            date = date.AddSeconds(unix);
+            if (date.IsDaylightSavingTime())
             {
-                TimeNowUTC = TimeNowUTC.AddSeconds(3600);
+                date = date.AddSeconds(3600);
             }
-            return TimeNowUTC;
+            return date;
         }
     }
 
