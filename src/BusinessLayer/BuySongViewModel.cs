@@ -115,8 +115,7 @@ namespace BusinessLayer
 		{
 			GoogleAnalyticsWrapper.Instance.SendView("Titel kaufen geklickt");
 			GoogleAnalyticsWrapper.Instance.SendEvent("BuySong", "clicked", $"Shop: {item.shop} - Title: '{item.artist} - {item.title}'");
-			DataLayer.ShopItem selectedShopItem = item;
-			Device.OpenUri(new Uri(selectedShopItem.trackLink));
+			Device.OpenUri(new Uri(item.trackLink));
 			try
 			{
 				await PopupNavigation.PopAllAsync();

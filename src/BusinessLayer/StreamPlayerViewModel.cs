@@ -199,13 +199,12 @@ namespace BusinessLayer
             _audioPlayer = CrossMediaManager.Current;
             _mobilePopUp = new MobileWarning(this);
 
-            _enableGsmStream = !String.IsNullOrEmpty(DataAccess.GetSetting(SettingType.NoGsmStreamWarning)); ;
+            _enableGsmStream = !String.IsNullOrEmpty(DataAccess.GetSetting(SettingType.NoGsmStreamWarning));
 
             _rotateTimer = new System.Timers.Timer(250);
             _rotateTimer.AutoReset = true;
             _rotateTimer.Elapsed += async (sender, e) => await RotateTimerTick();
 
-            var str = StreamMetaData.Current;
             StreamMetaData.Current.PropertyChanged += StreamMetaDataChangedHandler;
 
             // Handles playback status changes

@@ -19,7 +19,7 @@ namespace UserInterfaceLayer
 
 			viewModel = new BuySongViewModel(title, artist, coverArt, titleId, streamCode);
 			this.BindingContext = viewModel;
-			((ViewmodelBase)this.BindingContext).Initialize(this);
+			viewModel.Initialize(this);
 
 		}
 

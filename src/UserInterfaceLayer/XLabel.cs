@@ -31,7 +31,6 @@ namespace UserInterfaceLayer
             content = new Label();
             SizeChanged += OnSizeChanged;
             PropertyChanged += OnPropertyChanged;
-            // TIMER
             timer = new System.Timers.Timer(2000) { AutoReset = true };
             timer.Elapsed += TimerOnElapsed;
         }

@@ -7,11 +7,7 @@ namespace UserInterfaceLayer.Helpers
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            String img;
-
-            img = (bool)value ? "pause.png" : "laut.png";
-
-            return  ImageSource.FromResource(img);
+            return ImageSource.FromResource((bool)value ? "pause.png" : "laut.png");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

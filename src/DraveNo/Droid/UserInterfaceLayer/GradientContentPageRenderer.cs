@@ -18,8 +18,7 @@ namespace DraveNo.Droid.UserInterfaceLayer
             // Assumes the current main page is a MainPage. Any other page type makes this cast
             // throw.
             var source = (MainPage)Xamarin.Forms.Application.Current.MainPage;
-            var gd = new GradientDrawable(GradientDrawable.Orientation.TopBottom, GetColorArray(source.HexColors));
-            Background = gd;
+            Background = new GradientDrawable(GradientDrawable.Orientation.TopBottom, GetColorArray(source.HexColors));
         }
 
         /// <summary>
