@@ -157,7 +157,7 @@ namespace DataAccessLayer
 			};
 		}
 
-		public static string Getversion()
+		public static string GetVersion()
 		{
 			return VERSION;
 		}

@@ -7,7 +7,7 @@ namespace DraveNo.Droid.ApplicationLayer
 {
 	public class DeviceInfo : global::ApplicationLayer.IDeviceInfo
 	{
-		public string GetVersion() => DataAccess.Getversion();
+		public string GetVersion() => DataAccess.GetVersion();
 
 		public string GetOs() => "Android";
 
