@@ -176,13 +176,12 @@ namespace UserInterfaceLayer
         /// <summary>
         /// Callback on error label, if clicked App tries to get initData and builds UI again with this data if successfully loaded
         /// </summary>
-        /// <param name="l"></param>
-        private async void OnErrorTapped(Label l)
+        /// <param name="errorLabel"></param>
+        private async void OnErrorTapped(Label errorLabel)
         {
-            l.IsVisible = false;
+            errorLabel.IsVisible = false;
 
-            var mainPage = new MainPage(await Json.getInitData(DataAccessLayer.DataAccess.GetStation()));
-            Application.Current.MainPage = mainPage;
+            Application.Current.MainPage = new MainPage(await Json.getInitData(DataAccessLayer.DataAccess.GetStation()));
         }
          
         /// <summary>
@@ -338,9 +337,9 @@ namespace UserInterfaceLayer
         {
             try
             {
-                Stream currentSream = streamPlayerViewModel.GetCurrentStream();
+                Stream currentStream = streamPlayerViewModel.GetCurrentStream();
                 
-                (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).SetCurrentItem(currentSream,true);
+                (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).SetCurrentItem(currentStream,true);
                 (((this.mainContentContainer.Children[0] as StreamPlayer).Content.FindByName("streamList")) as XScrollView).ScrollToCurrentItem();
                 
                 if (Device.RuntimePlatform == Device.iOS)
@@ -476,10 +475,10 @@ namespace UserInterfaceLayer
         {
             lock (_showMenuItemLock)
             {
-                string theTargetURL = item?.targetURL;
+                string targetURL = item?.targetURL;
 
                 if (addLocation)
-                    theTargetURL = this.mainPageViewModel.addLocationToURL(item?.targetURL);
+                    targetURL = this.mainPageViewModel.addLocationToURL(item?.targetURL);
 
                 if (browser == null)
                 {
@@ -503,7 +502,7 @@ namespace UserInterfaceLayer
                     }
                 }
 
-                browser.Url = theTargetURL;
+                browser.Url = targetURL;
                 
                 if (mainContentContainer.Children.Count == 1)
                 {
@@ -664,11 +663,11 @@ namespace UserInterfaceLayer
 
             if (App.pushURL != null)
             {
-                var URL = App.pushURL;
+                var url = App.pushURL;
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    this.ShowPushURL(URL);
+                    this.ShowPushURL(url);
                 });
                 
                 App.pushURL = null;
@@ -721,9 +720,9 @@ namespace UserInterfaceLayer
         /// <summary>
         ///  Pan callback for slider menu out
         /// </summary>
-        /// <param name="arg1"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        public void PanHandler(object arg1, PanUpdatedEventArgs e)
+        public void PanHandler(object sender, PanUpdatedEventArgs e)
         {
             if (e.StatusType == GestureStatus.Running)
             {
@@ -742,13 +741,13 @@ namespace UserInterfaceLayer
         /// <summary>
         /// Tap callback for slider menu items
         /// </summary>
-        /// <param name="arg1"></param>
-        /// <param name="arg2"></param>
-        public void TapHandler(object arg1, EventArgs arg2)
+        /// <param name="item"></param>
+        /// <param name="e"></param>
+        public void TapHandler(object item, EventArgs e)
         {
             this.DeselectFooterMenuItems();
 
-            ShowWebContent((MenuItem)arg1);
+            ShowWebContent((MenuItem)item);
         }
 
         /// <summary>

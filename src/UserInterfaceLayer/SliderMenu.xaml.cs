@@ -35,9 +35,9 @@ namespace UserInterfaceLayer
         public void PopulateMenu()
         {
 
-            foreach (MenuItem Item in _menuItems)
+            foreach (MenuItem item in _menuItems)
             {
-                var sliderItemElement = new SliderMenuElement(Item, ((MainPage)Parent).PanHandler, ((MainPage)Parent).TapHandler);
+                var sliderItemElement = new SliderMenuElement(item, ((MainPage)Parent).PanHandler, ((MainPage)Parent).TapHandler);
                 this.MenuContainer.Children.Add(sliderItemElement);
             }
         }
