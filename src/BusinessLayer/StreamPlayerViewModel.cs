@@ -157,9 +157,9 @@ namespace BusinessLayer
         public ICommand SearchSongCommand { get; set; }
         public ICommand TapCommand { get; set; }
 
-        public GridLength HighTitleImage { get; set; }
+        public GridLength HeightTitleImage { get; set; }
         public GridLength HeightControlImage { get; set; }
-        public GridLength HighControls { get; set; }
+        public GridLength HeightControls { get; set; }
         public double StreamItemWidth { get; set; }
 
         public string SongArtist { get; set; } = String.Empty;
@@ -172,9 +172,9 @@ namespace BusinessLayer
 
         public StreamPlayerViewModel(List<Stream> streams, double displayWidth)
         {
-            HighTitleImage = new GridLength((displayWidth / 6.75) + 20, GridUnitType.Absolute);
+            HeightTitleImage = new GridLength((displayWidth / 6.75) + 20, GridUnitType.Absolute);
             HeightControlImage = new GridLength((displayWidth / 6.75), GridUnitType.Absolute);
-            HighControls = new GridLength((displayWidth / 1.8), GridUnitType.Absolute);
+            HeightControls = new GridLength((displayWidth / 1.8), GridUnitType.Absolute);
 
 
             double width = displayWidth / 10 * 8;
@@ -183,8 +183,8 @@ namespace BusinessLayer
             width /= 3.1;
             StreamItemWidth = width;
             OnPropertyChanged("StreamItemWidth");
-            OnPropertyChanged("HighControls");
-            OnPropertyChanged("HighTitleImage");
+            OnPropertyChanged("HeightControls");
+            OnPropertyChanged("HeightTitleImage");
 
             PlayPauseCommand = new Command((o) => OnPlayPause());
             BuySongCommand = new Command((o) => OnBuySong(), (o) => CanExecuteOnBuySong(o));
