@@ -77,17 +77,12 @@ namespace UserInterfaceLayer.Helpers
             {
                 RowSpacing = 0
             };
-            this.grid.RowDefinitions.Add(new RowDefinition() { Height = (Device.RuntimePlatform == Device.Android ? new GridLength(1, GridUnitType.Star) : new GridLength(1, GridUnitType.Star)) });
+            this.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
 
-            if (Device.RuntimePlatform == Device.Android)
-                this.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(15, GridUnitType.Star) });
-            else
-                this.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(15, GridUnitType.Star) });
+            this.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(15, GridUnitType.Star) });
 
             this.grid.Children.Add(this.GetHeader(item), 0, 0);
 
-            var scrollView = new ScrollView();
-            scrollView.Content = this.ContentWebView;
             view = new PullToRefreshLayout
             {
                 IsPullToRefreshEnabled = true,
@@ -102,7 +97,7 @@ namespace UserInterfaceLayer.Helpers
                 view.RefreshColor = Color.White;
             }
 
-            grid.Children.Add(view, 0, 1); ;
+            grid.Children.Add(view, 0, 1);
 
             if (!string.IsNullOrEmpty(item?.header?.bgColor))
                 this.grid.BackgroundColor = Color.FromHex(item.header.bgColor);
