@@ -232,10 +232,10 @@ namespace BusinessLayer
                 }
                 else
                 {
-                    var s = streams.FirstOrDefault(x => x.code == lastStream);
-                    if (s != null)
+                    var lastUsedStream = streams.FirstOrDefault(x => x.code == lastStream);
+                    if (lastUsedStream != null)
                     {
-                        StreamMetaData.Current.SetStream(s);
+                        StreamMetaData.Current.SetStream(lastUsedStream);
                     }
                     else
                     {
@@ -284,13 +284,13 @@ namespace BusinessLayer
             catch { }
         }
 
-        private void OnTapped(object s)
+        private void OnTapped(object direction)
         {
-            if (s.ToString() == "Links")
+            if (direction.ToString() == "Links")
             {
                 pageRef.ScrollLeft();
             }
-            else if (s.ToString() == "Rechts")
+            else if (direction.ToString() == "Rechts")
             {
                 pageRef.ScrollRight();
             }

@@ -406,10 +406,10 @@ namespace UserInterfaceLayer
         private void DeselectFooterMenuItems()
         {
             // ReSharper disable once PossibleNullReferenceException
-            foreach (var w in (footerMenu.Content.FindByName("buttonBar") as StackLayout).Children)
+            foreach (var buttonGrid in (footerMenu.Content.FindByName("buttonBar") as StackLayout).Children)
             {
-                if ((w as Grid).Children.Count > 1)
-                    (w as Grid).Children[1].IsVisible = false;
+                if ((buttonGrid as Grid).Children.Count > 1)
+                    (buttonGrid as Grid).Children[1].IsVisible = false;
             }
         }
         

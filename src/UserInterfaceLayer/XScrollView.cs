@@ -204,7 +204,6 @@ namespace UserInterfaceLayer
                         {
                             x += contentContainer.Children[j].WidthRequest + 6;
                         }
-                        double y = 0;
 
                         double minX = 0;
                         double maxX = contentContainer.Width - renderBoxWidth;

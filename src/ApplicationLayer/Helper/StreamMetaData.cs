@@ -220,8 +220,8 @@ namespace ApplicationLayer.Helper
             await semaphoreSlim.WaitAsync();
             try
             {
-                var m = CrossMediaManager.Current;
-                var state = m.AudioPlayer.Status;
+                var mediaManager = CrossMediaManager.Current;
+                var state = mediaManager.AudioPlayer.Status;
                 // While stopped, or while buffering before the first fetch, the info is cleared
                 // instead of fetched unless the caller forces it. Once a fetch has run,
                 // buffering fetches too.
@@ -384,11 +384,11 @@ namespace ApplicationLayer.Helper
                 int metaint;
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {
-                    foreach (string k in response.Headers.AllKeys)
+                    foreach (string key in response.Headers.AllKeys)
                     {
                         // Response headers go into the result too, which is where "icy-name" comes
                         // from.
-                        dict.Add(k, response.GetResponseHeader(k));
+                        dict.Add(key, response.GetResponseHeader(key));
 
                     }
                     // Without this header the lookup throws and the method returns null.

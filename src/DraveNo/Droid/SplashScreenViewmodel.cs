@@ -382,9 +382,9 @@ namespace DraveNo.Droid
         /// <summary>
         /// The command parameter "Exit" marks the ad as skipped. Any other tap opens the ad's link.
         /// </summary>
-        void OnTapped(object s)
+        void OnTapped(object parameter)
         {
-            if (s.ToString() == "Exit")
+            if (parameter.ToString() == "Exit")
             {
                 skipped = true;
                 return;
