@@ -298,35 +298,26 @@ namespace BusinessLayer
 
         private Stream GetPrevStream()
         {
-            var currentStream = GetCurrentStream();
-            int i = 0;
-
-            i = StreamList.IndexOf(currentStream);
+            int i = StreamList.IndexOf(GetCurrentStream());
             i--;
             if (i == -1)
             {
                 i = StreamList.Count - 1;
             }
 
-            currentStream = StreamList[i];
-
-            return currentStream;
+            return StreamList[i];
         }
 
         private Stream GetNextStream()
         {
-            var currentStream = GetCurrentStream(); int i = 0;
-
-            i = StreamList.IndexOf(currentStream);
+            int i = StreamList.IndexOf(GetCurrentStream());
             i++;
             if (i == StreamList.Count)
             {
                 i = 0;
             }
 
-            currentStream = StreamList[i];
-
-            return currentStream;
+            return StreamList[i];
         }
 
         public Stream GetCurrentStream()

@@ -19,10 +19,7 @@ namespace UserInterfaceLayer
 				unixTime = 0;
 			}
 
-			DateTime serverTime = Time.getDateFromUnix(unixTime);
-			string serverTimeString = serverTime.ToString("H:mm");
-
-			return serverTimeString;
+			return Time.getDateFromUnix(unixTime).ToString("H:mm");
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
