@@ -13,13 +13,14 @@ namespace Rg.Plugins.Popup
 {
 	public static class Popup
 	{
-		/// <summary>Back goes to the top popup; with none, the action (the activity's own back) runs.</summary>
+		/// <summary>Back goes to the top popup, which closes unless it handles back itself; with none, the action (the activity's own back) runs.</summary>
 		public static bool SendBackPressed(Action backPressedHandler = null)
 		{
 			var top = Services.PopupNavigation.PopupStack.LastOrDefault();
 			if (top != null)
 			{
-				top.SendBackButtonPressed();
+				if (!top.SendBackButtonPressed())
+					Services.PopupNavigation.PopAsync();
 				return true;
 			}
 			backPressedHandler?.Invoke();

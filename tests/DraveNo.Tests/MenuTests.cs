@@ -37,11 +37,12 @@ namespace DraveNo.Tests
 		[Fact]
 		public void BackClosesTheMenuThenWebContentThenLeavesTheApp()
 		{
-			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; wait 1; tap traffic.png; until web view loads; wait 1; tap menu.png; wait 1; back; wait 1; screen; back; wait 1; screen; back; wait 1");
+			var output = Phone.Run(Phone.NewData(), "until screen: MainPage; wait 1; tap traffic.png; until web view loads; wait 1; tap menu.png; wait 1; back; wait 1; screen; back; wait 1; screen; tap playlist.png; wait 1; back; wait 1; back; wait 1");
 			var screens = output.Split("--- screen");
 			Assert.Contains("web: https://traffic.example/map?region=halle", screens[1]);
 			Assert.DoesNotContain("text: Wetter", screens[1]);
 			Assert.Contains("image: play.png", screens[2]);
+			Assert.Contains("popup closed: SearchSongPage", screens[2]);
 			Assert.Contains("activity finished: MainActivity", screens[2]);
 		}
 
